@@ -4,7 +4,6 @@ using System.Linq;
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
-using Avalonia.Data.Core.Plugins;
 using Avalonia.Controls;
 using Registrator.Core.Managment;
 using TORVIFEN.Core.Managment;
@@ -49,10 +48,8 @@ public partial class App : Application
 
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime mainWin)
         {
-            // Drops the first registered binding validator so that validation errors are not
-            // reported twice next to the toolkit's own validation. It runs once at startup, so
-            // this first entry is removed only once.
-            BindingPlugins.DataValidators.RemoveAt(0);
+            // Data-annotation validation of bindings is off unless the app builder asks for it,
+            // so validation errors are not reported twice next to the toolkit's own validation.
             mainWin.MainWindow = new Views.MainWindow
             {
                 DataContext = new MainWindowViewModel(),

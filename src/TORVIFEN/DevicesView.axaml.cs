@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.Messaging;
-using TORVIFEN.Messages;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using TORVIFEN.Utils;

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Platform.Storage;
 using TORVIFEN.Core.History;
 using Jalmenex.Base;
 
@@ -20,20 +21,20 @@ namespace TORVIFEN.UseCases
         {
             try
             {
-                var saveFileDialog = new SaveFileDialog
+                var saveFileOptions = new FilePickerSaveOptions
                 {
                     Title = "Сохранить данные в Excel",
-                    Filters = new List<FileDialogFilter>
+                    FileTypeChoices = new List<FilePickerFileType>
             {
-                new FileDialogFilter { Name = "Excel Files", Extensions = new List<string> { "xlsx" } },
-                new FileDialogFilter { Name = "All Files", Extensions = new List<string> { "*" } }
+                new FilePickerFileType("Excel Files") { Patterns = new List<string> { "*.xlsx" } },
+                new FilePickerFileType("All Files") { Patterns = new List<string> { "*" } }
             },
                     DefaultExtension = "xlsx"
                 };
 
                 // Показываем диалоговое окно
-                var result = await saveFileDialog.ShowAsync((Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow);
-                // ShowAsync gives null or empty when the user cancels.
+                var result = (await (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow.StorageProvider.SaveFilePickerAsync(saveFileOptions))?.Path.LocalPath;
+                // The picker gives null when the user cancels.
                 if (!string.IsNullOrEmpty(result))
                 {
                     // The exporter gets a delegate and pulls each device's measurements itself

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Platform.Storage;
 
 namespace TORVIFEN.UseCases
 {
@@ -17,19 +18,19 @@ namespace TORVIFEN.UseCases
         {
             try
             {
-                var saveFileDialog = new SaveFileDialog
+                var saveFileOptions = new FilePickerSaveOptions
                 {
                     Title = "Сохранить проект",
-                    Filters = new List<FileDialogFilter>
+                    FileTypeChoices = new List<FilePickerFileType>
                 {
-                    new FileDialogFilter { Name = "TRM OPM Шаблоны", Extensions = new List<string> { "json" } }
+                    new FilePickerFileType("TRM OPM Шаблоны") { Patterns = new List<string> { "*.json" } }
                 },
                     DefaultExtension = "json"
                 };
 
                 // Показываем диалоговое окно
-                var result = await saveFileDialog.ShowAsync((Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow);
-                // An empty or null result means the user cancelled.
+                var result = (await (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow.StorageProvider.SaveFilePickerAsync(saveFileOptions))?.Path.LocalPath;
+                // A null result means the user cancelled.
                 if (!string.IsNullOrEmpty(result))
                 {
                     await App.ProjectManager.SaveProject(App.deviceManager, result);
@@ -48,17 +49,17 @@ namespace TORVIFEN.UseCases
         {
             try
             {
-                var openFileDialog = new OpenFileDialog
+                var openFileOptions = new FilePickerOpenOptions
                 {
                     Title = "Открыть проект",
-                    Filters = new List<FileDialogFilter>
+                    FileTypeFilter = new List<FilePickerFileType>
                 {
-                    new FileDialogFilter { Name = "TRM OPM Шаблоны", Extensions = new List<string> { "json" } }
+                    new FilePickerFileType("TRM OPM Шаблоны") { Patterns = new List<string> { "*.json" } }
                 },
                     AllowMultiple = false
                 };
 
-                var result = await openFileDialog.ShowAsync((Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow);
+                var result = (await (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow.StorageProvider.OpenFilePickerAsync(openFileOptions))?.Select(f => f.Path.LocalPath).ToArray();
                 // A null or empty array means the user cancelled. AllowMultiple is off, so only
                 // the first path matters.
                 if (result != null && result.Length > 0)

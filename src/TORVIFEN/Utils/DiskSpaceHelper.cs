@@ -35,7 +35,7 @@ namespace TORVIFEN.Utils
         /// Uses binary gigabytes: 536870912 bytes gives 0.5. Returns (-1, -1) for a rootless path
         /// or any other failure.
         /// </summary>
-        public static (double availableGb, double totalGb) GetDiskSpaceInfo(string filePath)
+        public static (double FreeSpaceGb, double TotalSpaceGb) GetDiskSpaceInfo(string filePath)
         {
             try
             {

@@ -182,7 +182,7 @@ namespace TORVIFEN.ViewModels
 
         private async void EditParameter(ParameterViewModel parameter)
         {
-            var selectParam = new SelectParameterWindow(App.trmTemplates.First(x => x.DeviceName == SelectedDeviceType), Parameters, channelNumber: 0, editParameter: parameter);
+            var selectParam = new SelectParameterWindow(App.trmTemplates.First(x => x.DeviceName == SelectedDeviceType), Parameters, channelNumber: 0, param: parameter);
             // Falls back to the main window when the dialog was opened without a parent.
             await WindowHelper.ShowDialogWithBlur(_parentWindow ?? UIHelper.GetMainWindow(), selectParam);
         }
@@ -245,7 +245,7 @@ namespace TORVIFEN.ViewModels
             if (Parameters.Count == 0) return;
 
             // Any value other than "ASCII" maps to RTU.
-            var proto = selectedCommProtocol == "ASCII" ? Protocol.MODBUS_ASCII : Protocol.MODBUS_RTU;
+            var proto = selectedCommProtocol == "ASCII" ? Protocol.ModbusASCII : Protocol.ModbusRTU;
 
             // Each parameter gets a new GUID string as its identifier on every save.
             var paramList = Parameters.Select(

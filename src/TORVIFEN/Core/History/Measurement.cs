@@ -89,7 +89,7 @@ public class LiteDbHistoryManager : IHistoryManager
     /// </summary>
     /// <param name="paramIds"></param>
     /// <returns></returns>
-    public (DateTime? StartDate, DateTime? EndDate) GetDateRangeForParams(string[] paramIds)
+    public (DateTime? start, DateTime? end) GetDateRangeForParams(string[] paramIds)
     {
         // Uses two queries, one ascending and one descending. With no matching readings, or an
         // empty paramIds, both bounds come back null.

@@ -1,6 +1,7 @@
 using Registrator.Core.Common;
 using System;
 using TORVIFEN.Core.Communication;
+using TORVIFEN.Core.Models.Template;
 
 namespace TORVIFEN.Core.Models
 {

@@ -9,7 +9,6 @@ using TORVIFEN.Core.Managment.Protocol.ModbusRtu;
 using TORVIFEN.Core.Models.Template;
 using TORVIFEN.Core.Project.Models;
 using TORVIFEN.Core.Templates;
-using TORVIFEN.Models;
 
 namespace TORVIFEN.Core.Project
 {
@@ -68,11 +67,11 @@ namespace TORVIFEN.Core.Project
                     }).ToList();
 
                     // Any protocol name containing "rtu", in any case, maps to Modbus RTU.
-                    // Everything else becomes Modbus TCP/IP.
+                    // Everything else becomes Modbus ASCII, since the program has no TCP settings.
                     var addForm = new Registrator.Core.Models.Managment.AddDeviceForm()
                     {
                         Name = device.Name,
-                        Protocol = device.Protocol.ToLower().Contains("rtu") ? Registrator.Core.Models.Protocol.ModbusRtu : Registrator.Core.Models.Protocol.ModbusTcpIp,
+                        Protocol = device.Protocol.ToLower().Contains("rtu") ? Registrator.Core.Models.Protocol.ModbusRTU : Registrator.Core.Models.Protocol.ModbusASCII,
                         InterfacePort = new Registrator.Core.Models.InterfacePort(device.PortName),
                         SerialSpeed = device.SerialSpeed,
                         SerialSetup = ConvertToSerialSetup(device.SerialSetup),
