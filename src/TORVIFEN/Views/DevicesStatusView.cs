@@ -25,6 +25,7 @@ namespace TORVIFEN.Views
 
             DeviceListViewModel viewModel = new DeviceListViewModel(TopLevel.GetTopLevel(this) as Window);
             DataContext = viewModel;
+            viewModel.Devices.CollectionChanged += Devices_CollectionChanged;
 
             this.SizeChanged += MainWindow_SizeChanged;
 
