@@ -112,6 +112,7 @@ namespace TORVIFEN.ViewModels
                 else
                 {
                     updatableParameter.Name = Name;
+                    updatableParameter.parameter = device.Parameters.First(x => x.Name == Name);
                     updatableParameter.Color = SelectedColor.Color;
                     updatableParameter.Mul = MulValidator.Value;
                     updatableParameter.MesaureValue = measaureValue;

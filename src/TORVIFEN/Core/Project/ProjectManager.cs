@@ -48,8 +48,8 @@ namespace TORVIFEN.Core.Project
                     var trmTemplate = App.trmTemplates.Where(x => x.DeviceName == device.DeviceType).First();
 
                     // The file stores addresses as numbers but they are held as hex strings here,
-                    // e.g. 4097 becomes "1001". SaveProject parses them back. The format is always
-                    // float32.
+                    // e.g. 4097 becomes "1001". SaveProject parses them back. The template
+                    // parameter, and with it the format, is the one named by the channel's tag.
                     var parameters = device.Parameters.Select(x => new ParameterInfo(x.Id)
                     {
                         Address = x.Address.ToString("X"),
@@ -60,9 +60,9 @@ namespace TORVIFEN.Core.Project
                             MesaureValue = x.MesaureValue,
                             Mul = x.Mul,
                             Name = x.Tag,
-                            parameter = trmTemplate.Parameters.FirstOrDefault(e => e.Name == e.Name)},
+                            parameter = trmTemplate.Parameters.FirstOrDefault(e => e.Name == x.Tag)},
                         Tag = x.Tag,
-                        DeviceDataFormat = "float32",
+                        DeviceDataFormat = trmTemplate.Parameters.FirstOrDefault(e => e.Name == x.Tag)?.Format,
                         Multiplier = x.Mul,
                     }).ToList();
 
@@ -82,7 +82,7 @@ namespace TORVIFEN.Core.Project
                         Reg = device.Reg
                     };
 
-                    App.deviceManager.AddDevice(addForm);
+                    deviceManager.AddDevice(addForm);
                 }
 
                 return true;
