@@ -133,7 +133,7 @@ public class PollingTests
         var recorded = devices[0].Parameters.Select(p => App.dbHistoryManager.GetMeasurements(p.ParamId, start, DateTime.Now).ToList()).ToArray();
         Assert.True(recorded[0].Count >= 2);
         // One timestamp per poll, shared by all readings of that poll
-        Assert.Equal(recorded[0].Select(m => m.Timestamp), recorded[1].Select(m => m.Timestamp));
+        Assert.Equal(recorded[0].Select(m => m.Timestamp).Order(), recorded[1].Select(m => m.Timestamp).Order());
         Assert.All(recorded[0], m => Assert.InRange(m.Value, 8, 12));
         Assert.Empty(App.dbHistoryManager.GetMeasurements(devices[1].Parameters[0].ParamId, start, DateTime.Now));
         Assert.Empty(App.dbHistoryManager.GetMeasurements(devices[2].Parameters[0].ParamId, start, DateTime.Now));

@@ -69,8 +69,9 @@ namespace TORVIFEN.Utils
 
         public static int GetFreePercent()
         {
-            // Measures the drive that holds the system directory.
-            var d = GetFreeSpacePercentage(Path.GetPathRoot(Environment.SystemDirectory));
+            // Measures the drive that holds the system directory; on Linux, where it is empty, the
+            // root drive.
+            var d = GetFreeSpacePercentage(Path.GetPathRoot(Environment.SystemDirectory.Length > 0 ? Environment.SystemDirectory : "/"));
             if (d >= 0)
             {
                 // Truncates, so 37.9 becomes 37.

@@ -202,7 +202,7 @@ public partial class ChartsViewModel : ObservableObject
             if (IsMoveToLive)
             {
                 avaPlot.Plot.Axes.SetLimitsX(xMin, xMax);
-                avaPlot.Plot.Axes.AutoScaleY();
+                AutoScaleY();
             }
 
             // перерисовываем графики
@@ -220,6 +220,20 @@ public partial class ChartsViewModel : ObservableObject
         IsLive = false;
     }
 
+
+    /// <summary>
+    /// The library's AutoScaleY leaves out a line that holds NaN breaks, so the Y range is taken
+    /// from the points of the lines themselves.
+    /// </summary>
+    private void AutoScaleY()
+    {
+        var values = lines.Values.SelectMany(l => l.Data.Coordinates).Select(c => c.Y).Where(y => !double.IsNaN(y)).ToList();
+        if (values.Count > 0)
+        {
+            var margin = Math.Max((values.Max() - values.Min()) * 0.1, 1);
+            avaPlot.Plot.Axes.SetLimitsY(values.Min() - margin, values.Max() + margin);
+        }
+    }
 
     public ChartsViewModel(AvaPlot avaPlot, Device[] devices)
     {
@@ -311,7 +325,7 @@ public partial class ChartsViewModel : ObservableObject
         var xMin = DateTime.Now.AddMinutes(-1 * getMinutesLiveTime()).ToOADate();
         var xMax = DateTime.Now.ToOADate();
         avaPlot.Plot.Axes.SetLimitsX(xMin, xMax);
-        avaPlot.Plot.Axes.AutoScaleY();
+        AutoScaleY();
         avaPlot.Refresh();
     }
 
@@ -331,9 +345,10 @@ public partial class ChartsViewModel : ObservableObject
         {
             foreach (var p in device.Parameters)
             {
-                // Break detection assumes these measurements come in ascending time order.
+                // Sorted because the break detection below compares consecutive timestamps and the
+                // logger takes points in ascending time only.
                 var values =
-                    App.dbHistoryManager.GetMeasurements(p.ParamId, startDateTime, endDateTime);
+                    App.dbHistoryManager.GetMeasurements(p.ParamId, startDateTime, endDateTime).OrderBy(x => x.Timestamp);
 
                 var scatter = avaPlot.Plot.Add.DataLogger();
                 lines[p] = scatter;
@@ -370,7 +385,7 @@ public partial class ChartsViewModel : ObservableObject
         var xMin = startDateTime.ToOADate();
         var xMax = endDateTime.ToOADate();
         avaPlot.Plot.Axes.SetLimitsX(xMin, xMax);
-        avaPlot.Plot.Axes.AutoScaleY();
+        AutoScaleY();
         avaPlot.Refresh();
     }
 }
