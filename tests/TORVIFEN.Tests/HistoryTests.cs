@@ -11,16 +11,13 @@ namespace TORVIFEN.Tests;
 
 public class HistoryTests
 {
-    private static readonly (string, string, string) PV1 = ("PV1", "1000", "float32");
-    private static readonly (string, string, string) PV2 = ("PV2", "1002", "float32");
-
     private static Measurement Reading(string paramId, DateTime time, double value) => new() { ParamId = paramId, Timestamp = time, Value = value };
 
     [AvaloniaFact]
     public async Task Settings_SaveRestartsPollingAtTheNewPeriod()
     {
         App.deviceManager.RemoveAllDevices();
-        App.deviceManager.AddDevice(Simulator.Form("/tmp/none", 1, false, PV1));
+        App.deviceManager.AddDevice(Simulator.Form("/tmp/none", 1, false, Simulator.PV1));
         App.logManager.SetLogInterval(TimeSpan.FromMilliseconds(100));
         Assert.False(PollingUseCases.StartPolling().IsError);
         var closed = new TaskCompletionSource();
@@ -48,8 +45,8 @@ public class HistoryTests
     public void Export_WritesASheetPerDeviceWithARowPerStoredTimestamp()
     {
         App.deviceManager.RemoveAllDevices();
-        App.deviceManager.AddDevice(Simulator.Form("/tmp/none", 1, true, PV1, PV2));
-        App.deviceManager.AddDevice(Simulator.Form("/tmp/none", 2, true, PV1));
+        App.deviceManager.AddDevice(Simulator.Form("/tmp/none", 1, true, Simulator.PV1, Simulator.PV2));
+        App.deviceManager.AddDevice(Simulator.Form("/tmp/none", 2, true, Simulator.PV1));
         var devices = App.deviceManager.GetDevices().Data.ToList();
         var day = new DateTime(2021, 3, 4);
         var (first, second) = (day.AddHours(9), day.AddHours(9).AddSeconds(1));

@@ -16,9 +16,6 @@ namespace TORVIFEN.Tests;
 
 public class PollingTests
 {
-    private static readonly (string, string, string) PV1 = ("PV1", "1000", "float32");
-    private static readonly (string, string, string) Status = ("status", "0000", "uint16");
-
     private static Device[] AddDevices(params Registrator.Core.Models.Managment.AddDeviceForm[] forms)
     {
         App.deviceManager.RemoveAllDevices();
@@ -57,7 +54,7 @@ public class PollingTests
     public async Task StartPolling_ReadsTheInstrumentAndReportsItsState()
     {
         using var simulator = new Simulator("1");
-        var device = AddDevices(Simulator.Form(simulator.Port, 1, false, PV1, Status)).Single();
+        var device = AddDevices(Simulator.Form(simulator.Port, 1, false, Simulator.PV1, Simulator.Status)).Single();
         var statuses = new List<bool>();
         var deviceUpdates = 0;
         EventHandler<bool> onStatus = (_, polling) => statuses.Add(polling);
@@ -89,7 +86,7 @@ public class PollingTests
     public async Task AsciiFraming_ReadsTheInstrumentInAsciiMode()
     {
         using var simulator = new Simulator("3", ascii: true);
-        var form = Simulator.Form(simulator.Port, 3, false, PV1, Status);
+        var form = Simulator.Form(simulator.Port, 3, false, Simulator.PV1, Simulator.Status);
         form.Protocol = Protocol.ModbusASCII;
         var device = AddDevices(form).Single();
 
@@ -104,9 +101,9 @@ public class PollingTests
     {
         using var simulator = new Simulator("1");
         var devices = AddDevices(
-            Simulator.Form(simulator.Port, 5, false, PV1, Status),
-            Simulator.Form(simulator.Port + "-missing", 1, false, PV1),
-            Simulator.Form(simulator.Port, 1, false, PV1));
+            Simulator.Form(simulator.Port, 5, false, Simulator.PV1, Simulator.Status),
+            Simulator.Form(simulator.Port + "-missing", 1, false, Simulator.PV1),
+            Simulator.Form(simulator.Port, 1, false, Simulator.PV1));
 
         await PollRounds(2);
 
@@ -124,9 +121,9 @@ public class PollingTests
         using var simulator = new Simulator("1,2");
         var start = DateTime.Now;
         var devices = AddDevices(
-            Simulator.Form(simulator.Port, 1, true, PV1, Status),
-            Simulator.Form(simulator.Port, 2, false, PV1),
-            Simulator.Form(simulator.Port, 7, true, PV1));
+            Simulator.Form(simulator.Port, 1, true, Simulator.PV1, Simulator.Status),
+            Simulator.Form(simulator.Port, 2, false, Simulator.PV1),
+            Simulator.Form(simulator.Port, 7, true, Simulator.PV1));
 
         await PollRounds(2);
 
@@ -145,7 +142,7 @@ public class PollingTests
         AddDevices();
         var view = new DevicesStatusView();
 
-        App.deviceManager.AddDevice(Simulator.Form("/tmp/none", 1, true, PV1, PV1));
+        App.deviceManager.AddDevice(Simulator.Form("/tmp/none", 1, true, Simulator.PV1, Simulator.PV1));
         var tile = (DeviceStatusViewModel)Assert.Single(view.FindControl<Grid>("MainGrid").Children.OfType<DeviceStatusControl>()).DataContext;
         Assert.Equal("--", tile.Temperature1);
 

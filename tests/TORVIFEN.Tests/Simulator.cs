@@ -40,6 +40,11 @@ public sealed class Simulator : IDisposable
         File.Delete(Port);
     }
 
+    // Channels of the program's templates: tag, register, format
+    public static readonly (string Tag, string Register, string Format) PV1 = ("PV1", "1000", "float32");
+    public static readonly (string Tag, string Register, string Format) PV2 = ("PV2", "1002", "float32");
+    public static readonly (string Tag, string Register, string Format) Status = ("status", "0000", "uint16");
+
     /// <summary>
     /// The add-device form for a device on a port with channels (tag, register, format) of the
     /// program's templates.

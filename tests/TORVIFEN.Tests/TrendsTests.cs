@@ -15,7 +15,7 @@ public class TrendsTests
     private static Device AddDevice()
     {
         App.deviceManager.RemoveAllDevices();
-        App.deviceManager.AddDevice(Simulator.Form("/tmp/none", 1, true, ("PV1", "1000", "float32")));
+        App.deviceManager.AddDevice(Simulator.Form("/tmp/none", 1, true, Simulator.PV1));
         var device = App.deviceManager.GetDevices().Data.Single();
         device.Parameters[0].Info.ParamViewModel.Color = Colors.OrangeRed;
         return device;
