@@ -83,10 +83,15 @@ public class TrendsTests
             App.dbHistoryManager.RecordMeasurements(new[] { new Measurement { ParamId = parameter.ParamId, Timestamp = time, Value = time.Second }, new Measurement { ParamId = "other", Timestamp = time } });
         }
         Store(parameter, (day.AddDays(1), 9));
-        var charts = new ChartsViewModel(new AvaPlot(), new[] { device });
+        var plot = new AvaPlot();
+        var charts = new ChartsViewModel(plot, new[] { device });
         charts.StartLive.Execute(null);
 
         charts.InitHistoricalLines(day, day.AddDays(1).AddSeconds(-1));
+
+        // Only the archive lines stay on the plot, each named by its device and tag
+        Assert.Equal(charts.lines.Values, plot.Plot.GetPlottables());
+        Assert.Equal("2ТРМ1(dev1): PV1", charts.lines[parameter].LegendText);
 
         // Each reading of the day in time order, and a break before the one after the hour's gap
         Assert.Equal(times.Take(60).Select(t => (double)t.Second).Append(double.NaN).Append(0), Values(charts, parameter));

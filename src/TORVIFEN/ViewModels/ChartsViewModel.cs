@@ -339,6 +339,8 @@ public partial class ChartsViewModel : ObservableObject
 
         // Пример инициализации линий для каждого устройства
         var devices = App.deviceManager.GetDevices().Data;
+        // The plot and the dictionary are cleared together, as in InitLiveLines.
+        avaPlot.Plot.Clear();
         lines.Clear();
 
         foreach (var device in devices)
@@ -352,6 +354,7 @@ public partial class ChartsViewModel : ObservableObject
 
                 var scatter = avaPlot.Plot.Add.DataLogger();
                 lines[p] = scatter;
+                scatter.LegendText = p.device.Config.DeviceType + "(" + p.device.Name + "): " + p.Info.Tag;
 
                 double? lastId = null;
                 // History uses a 60 s threshold, about 0.000694 days, which is wider than the live
