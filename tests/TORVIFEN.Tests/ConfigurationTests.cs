@@ -123,6 +123,10 @@ public class ConfigurationTests
         edit.ModbusAddressValidator.BindableValue = "1";
         edit.SaveCommand.Execute(null);
         Assert.Same(existing, Devices()[1]);
+        // Its address kept, moved to a port where that address is taken
+        AddDialog("ТРМ1", 2, Port + "-other", channels: "PV1").SaveCommand.Execute(null);
+        new EditDeviceViewModel(null, Devices()[2]) { SelectedPort = Port }.SaveCommand.Execute(null);
+        Assert.Equal(Port + "-other", Devices()[2].Config.InterfacePort.PortName);
 
         edit.ModbusAddressValidator.BindableValue = "3";
         var secondChannel = edit.Parameters[1];

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Avalonia.Headless.XUnit;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
@@ -47,6 +48,13 @@ public class HistoryTests
         App.deviceManager.RemoveAllDevices();
         App.deviceManager.AddDevice(Simulator.Form("/tmp/none", 1, true, Simulator.PV1, Simulator.PV2));
         App.deviceManager.AddDevice(Simulator.Form("/tmp/none", 2, true, Simulator.PV1));
+        // Names Excel takes for no sheet: too long with forbidden characters, the same once cut
+        foreach (var address in new uint[] { 3, 4 })
+        {
+            var form = Simulator.Form("/tmp/none", address, true, Simulator.PV1);
+            form.Name = "Печь/цех [1]: сушильная камера " + address;
+            App.deviceManager.AddDevice(form);
+        }
         var devices = App.deviceManager.GetDevices().Data.ToList();
         var day = new DateTime(2021, 3, 4);
         var (first, second) = (day.AddHours(9), day.AddHours(9).AddSeconds(1));
@@ -62,7 +70,7 @@ public class HistoryTests
 
         using var workbook = SpreadsheetDocument.Open(path, false);
         var sheets = workbook.WorkbookPart.Workbook.Sheets.Elements<Sheet>().ToList();
-        Assert.Equal(new[] { "dev1", "dev2" }, sheets.Select(s => s.Name.Value));
+        Assert.Equal(new[] { "dev1", "dev2", "Печь_цех _1__ сушильная камера ", "4 Печь_цех _1__ сушильная камер" }, sheets.Select(s => s.Name.Value));
         string[][] Rows(Sheet sheet) => ((WorksheetPart)workbook.WorkbookPart.GetPartById(sheet.Id)).Worksheet.Descendants<Row>()
             .Select(r => r.Elements<Cell>().Select(c => c.CellValue.Text).ToArray()).ToArray();
         Assert.Equal(new[]
@@ -94,5 +102,39 @@ public class HistoryTests
 
         Assert.Equal(new[] { 1.0, 2.0 }, history.GetMeasurements("a", start, start.AddSeconds(5)).Select(m => m.Value).Order());
         Assert.Equal(new[] { 1.0, 9.0 }, history.GetMeasurements(start, start).Select(m => m.Value).Order());
+
+        // A decimal comma would split the value into two columns
+        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+        try
+        {
+            history.ExportMeasurements(path, new[] { Reading("a", start, 1.5) });
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+        Assert.Equal("a,2022-05-06T12:00:00.0000000,1.5", File.ReadAllLines(path)[1]);
+    }
+
+    [Fact]
+    public async Task CsvLog_ValuesStandUnderTheColumnsOfTheHeader()
+    {
+        var log = new Core.Managment.LogManager();
+        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
+        log.SetLogFilePath(path);
+        log.SetDataRetrievalCallback(() => Task.FromResult(new[]
+        {
+            new Jalmenex_Monitor.Models.LogModel { DeviceName = "A", ParamName = "T", ParamValue = "1" },
+            new Jalmenex_Monitor.Models.LogModel { DeviceName = "B", ParamName = "T", ParamValue = "2" },
+            new Jalmenex_Monitor.Models.LogModel { DeviceName = "A", ParamName = "P", ParamValue = "3" },
+        }));
+
+        await log.WriteHeaderAsync();
+        await log.LogDataAsync();
+
+        var lines = File.ReadAllLines(path).Select(l => l.Split(';')).ToArray();
+        Assert.Equal(new[] { "A_T=1", "A_P=3", "B_T=2" }, lines[0].Zip(lines[1], (column, value) => column + "=" + value));
     }
 }

@@ -27,7 +27,7 @@ public class TrendsTests
     private static double[] Values(ChartsViewModel charts, DeviceParameter parameter) => charts.lines[parameter].Data.Coordinates.Select(c => c.Y).ToArray();
 
     [AvaloniaFact]
-    public void Live_LinesFromStoredReadingsThenAPointAPollAndABreakAGap()
+    public async Task Live_LinesFromStoredReadingsThenAPointAPollAndABreakAGap()
     {
         var device = AddDevice();
         var parameter = device.Parameters[0];
@@ -51,6 +51,14 @@ public class TrendsTests
         coordinates[^1] = new ScottPlot.Coordinates(DateTime.Now.AddSeconds(-45).ToOADate(), 1.1);
         charts.CommunicationManager_OnUpdated(null, new(new List<Core.Communication.ICommunicationDevice> { device }));
         Assert.Equal(new[] { 1.1, double.NaN }, Values(charts, parameter)[^2..]);
+
+        // A poll from the polling thread changes the lines only on the UI thread, where the plot renders
+        var count = Values(charts, parameter).Length;
+        var poll = Task.Run(() => charts.CommunicationManager_OnUpdated(null, new(new List<Core.Communication.ICommunicationDevice> { device })));
+        Thread.Sleep(300);
+        Assert.Equal(count, Values(charts, parameter).Length);
+        await poll.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal(count + 1, Values(charts, parameter).Length);
     }
 
     [AvaloniaFact]

@@ -43,6 +43,7 @@ namespace TORVIFEN.UseCases
                 }
             } catch (Exception ex)
             {
+                AlertDialog.ShowAlert("Экспорт в Excel", "Ошибка экспорта данных (неизвестная ошибка)");
             }
         }
 

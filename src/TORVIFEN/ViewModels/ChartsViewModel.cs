@@ -126,6 +126,14 @@ public partial class ChartsViewModel : ObservableObject
     /// <param name="e"></param>
     public void CommunicationManager_OnUpdated(object sender, ReadOnlyCollection<ICommunicationDevice> e)
     {
+        // Polling raises this off the UI thread. The whole handler runs on the UI thread, where the
+        // plot renders and the lines are rebuilt, and Invoke blocks the caller until it finishes.
+        if (!Dispatcher.UIThread.CheckAccess())
+        {
+            Dispatcher.UIThread.Invoke(() => CommunicationManager_OnUpdated(sender, e));
+            return;
+        }
+
         // Updates that arrive outside live mode are dropped, which leaves a history view
         // untouched.
         if (!IsLive)
@@ -191,8 +199,6 @@ public partial class ChartsViewModel : ObservableObject
             }
         }
 
-        // The handler can run off the UI thread, so plot changes are marshalled there. Invoke
-        // blocks the caller until the redraw finishes.
         Dispatcher.UIThread.Invoke(() =>
         {
             // в видимом диапазоне сдвигается вещественное время в зависимости от "живых" данных

@@ -69,9 +69,9 @@ namespace TORVIFEN.ViewModels
             IEnumerable<Device> existingDevices = App.deviceManager.GetDevices().Data;
             string portName = SelectedPort;
             int existingDeviceAddress = ModbusAddressValidator.Value;
-            // The clash check runs only when the address changed, so the device never clashes with
-            // its own stored address.
-            if (existingDevice.Config.Address != existingDeviceAddress)
+            // The clash check runs only when the address or the port changed, so the device never
+            // clashes with its own stored address.
+            if (existingDevice.Config.Address != existingDeviceAddress || existingDevice.Config.InterfacePort.PortName != portName)
             {
                 foreach (Device device in existingDevices)
                 {

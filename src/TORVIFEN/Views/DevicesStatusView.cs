@@ -23,7 +23,7 @@ namespace TORVIFEN.Views
         {
             InitializeComponent();
 
-            DeviceListViewModel viewModel = new DeviceListViewModel(TopLevel.GetTopLevel(this) as Window);
+            DeviceListViewModel viewModel = new DeviceListViewModel(Utils.UIHelper.GetMainWindow());
             DataContext = viewModel;
             viewModel.Devices.CollectionChanged += Devices_CollectionChanged;
 

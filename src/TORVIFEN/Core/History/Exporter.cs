@@ -28,6 +28,7 @@ public static class Exporter
         var sheets = workbookPart.Workbook.AppendChild(new Sheets());
         // Sheet ids must be unique within the workbook; here they count from 1 in device order.
         uint sheetId = 1;
+        var sheetNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         foreach (var device in devices)
         {
             // Создаем новый лист для каждого прибора
@@ -81,12 +82,20 @@ public static class Exporter
                 sheetData.Append(row);
             }
 
+            // A sheet name has 1 to 31 characters, none of : \ / ? * [ ], and is unique in the
+            // workbook whatever the case; a blank or repeated one is led by the sheet id.
+            var sheetName = new string(device.Name.Select(c => ":\\/?*[]".Contains(c) ? '_' : c).Take(31).ToArray());
+            if (sheetName.Length == 0 || !sheetNames.Add(sheetName))
+            {
+                sheetName = new string((sheetId + " " + sheetName).Take(31).ToArray());
+            }
+
             // Добавляем лист в рабочий альбом
             sheets.Append(new Sheet()
             {
                 Id = workbookPart.GetIdOfPart(worksheetPart),
                 SheetId = sheetId++,
-                Name = device.Name
+                Name = sheetName
             });
         }
 

@@ -63,7 +63,8 @@ public class LiteDbHistoryManager : IHistoryManager
     }
 
     /// <summary>
-    /// Writes comma-separated lines with timestamps in the round-trip "O" format.
+    /// Writes comma-separated lines with timestamps in the round-trip "O" format and values with
+    /// a decimal point, whatever the culture.
     /// </summary>
     public void ExportMeasurements(string filePath, IEnumerable<Measurement> measurements)
     {
@@ -71,7 +72,7 @@ public class LiteDbHistoryManager : IHistoryManager
         writer.WriteLine("DeviceId,Timestamp,Value");
         foreach (var measurement in measurements)
         {
-            writer.WriteLine($"{measurement.ParamId},{measurement.Timestamp:O},{measurement.Value}");
+            writer.WriteLine($"{measurement.ParamId},{measurement.Timestamp:O},{measurement.Value.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
         }
     }
 

@@ -53,8 +53,9 @@ namespace TORVIFEN.Core.Managment
 	    {
 	    }
 	    /// <summary>
-	    /// Rewrites the file from scratch with one DeviceName_ParamName column per model, in the
-	    /// callback's order. For example, (Dev1, T) and (Dev1, P) give "Dev1_T;Dev1_P".
+	    /// Rewrites the file from scratch with one DeviceName_ParamName column per model, grouped
+	    /// by device as LogDataAsync writes the values. For example, (Dev1, T), (Dev2, T) and
+	    /// (Dev1, P) give "Dev1_T;Dev1_P;Dev2_T".
 	    /// </summary>
 	    public async Task WriteHeaderAsync()
 	    {
@@ -64,7 +65,7 @@ namespace TORVIFEN.Core.Managment
 	        var deviceParamValues = await _dataRetrievalCallback();
 
 	        // Формируем заголовок для CSV-файла
-	        var header = string.Join(";", deviceParamValues.Select(m => $"{m.DeviceName}_{m.ParamName}"));
+	        var header = string.Join(";", deviceParamValues.GroupBy(m => m.DeviceName).SelectMany(g => g).Select(m => $"{m.DeviceName}_{m.ParamName}"));
 
 	        // Открываем файл для записи
 	        using (var writer = new StreamWriter(_logFilePath, append: false, System.Text.Encoding.UTF8))

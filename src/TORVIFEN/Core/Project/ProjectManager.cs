@@ -15,9 +15,9 @@ namespace TORVIFEN.Core.Project
     public class ProjectManager : IProjectManager
     {
         /// <summary>
-        /// Replaces the devices with those described in the file at path. A missing file or a
-        /// missing devices list returns false before any device is removed. Other failures are
-        /// caught and also return false.
+        /// Replaces the devices with those described in the file at path. A missing file, a
+        /// missing devices list or a device type with no loaded template returns false before any
+        /// device is removed. Other failures are caught and also return false.
         /// </summary>
         public async Task<bool> LoadProject(IDeviceManager deviceManager, string path)
         {
@@ -37,11 +37,14 @@ namespace TORVIFEN.Core.Project
                     return false;
                 }
 
+                if (model.Devices.Any(d => !App.trmTemplates.Any(x => x.DeviceName == d.DeviceType)))
+                {
+                    return false;
+                }
+
                 // Удаляем все существующие приборы перед загрузкой проекта
                 deviceManager.RemoveAllDevices();
 
-                // For each device, First throws when no loaded template has its DeviceType, and
-                // the catch then returns false.
                 foreach (var device in model.Devices)
                 {
                     // Ищем шаблон
